@@ -102,7 +102,7 @@ namespace CloudConnector {
         /// Launches Module with full client rights.
         /// </summary>
         /// <returns>True if process could be successfully started, false otherwise.</returns>
-        public bool LaunchModule( ClientModuleIdentifier identifier, string additionalCmdArgs ) {
+        public bool LaunchModule( ClientModuleIdentifier identifier, string additionalCmdArgs = null ) {
             try {
                 var pathToCloudFolder = GetPathToQuataRenCloudFolder();
                 // Path to executable is for example: %localappdata%\QuataRenCloud\QuataRenY36\QuataRenY36\QuataRenY.exe
