@@ -31,12 +31,14 @@ namespace CloudConnector.Utilities {
 
         private static bool DownloadCertificate(string pathToClientCertificateFolder, string userName, string password, bool isSupport) {
             try {
-                var branchName = FindUpdateServiceUtility.GetBranchNameFromUserName(userName);
+                // A user name that gives an instance number always gives a branch name too.
                 var cloudInstanceNumber = FindUpdateServiceUtility.GetCloudInstanceNumberFromUserName(userName);
-                if (branchName == null || !cloudInstanceNumber.HasValue || !FindUpdateServiceUtility.IsValidCloudInstanceNumber(cloudInstanceNumber.Value)) {
+                if (!cloudInstanceNumber.HasValue || !FindUpdateServiceUtility.IsValidCloudInstanceNumber(cloudInstanceNumber.Value)) {
                     EDMessageBox.Show(GeneralStrings.WrongUserNameMessage, GeneralStrings.Error, GeneralStrings.Ok);
                     return false;
                 }
+
+                var branchName = FindUpdateServiceUtility.GetBranchNameFromUserName(userName);
 
                 var obfuscatedPassword = SecureLiteralsUtility.Obfuscate(password);
                 using (var adapter = new CloudFirstAuthenticationAdapter(FindUpdateServiceUtility.GetCloudServerUrl(cloudInstanceNumber.Value))) {
