@@ -12,12 +12,12 @@ namespace CloudConnector.Tests
     /// </summary>
     public abstract class CloudFolderTest : IDisposable
     {
-        protected readonly string HomeFolder = Path.Combine(Path.GetTempPath(), "CloudConnector.Tests", Guid.NewGuid().ToString());
+        private readonly string temporaryFolder = Path.Combine(Path.GetTempPath(), "CloudConnector.Tests", Guid.NewGuid().ToString());
 
         protected CloudFolderTest()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(HomeFolder, "data"));
-            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.Combine(HomeFolder, "Desktop"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(temporaryFolder, "data"));
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.Combine(temporaryFolder, "Desktop"));
             Directory.CreateDirectory(DesktopFolder);
         }
 
@@ -33,7 +33,7 @@ namespace CloudConnector.Tests
 
         public void Dispose()
         {
-            Directory.Delete(HomeFolder, true);
+            Directory.Delete(temporaryFolder, true);
         }
     }
 }
