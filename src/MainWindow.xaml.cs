@@ -38,6 +38,10 @@ namespace CloudConnector
             DataContext = new MainViewModel();
             InitializeComponent();
 
+            Closing += (d, e) => {
+                ViewModel.DeleteCertificateIfNecessary();
+            };
+
             var cmdArgs = Environment.GetCommandLineArgs();
 
             // The switch can appear anywhere in the arguments and is matched case-insensitively,
@@ -101,10 +105,6 @@ namespace CloudConnector
                     else if (!LoginAndUpdateClientModules())
                         Close();
                 };
-
-            Closing += (d, e) => {
-                ViewModel.DeleteCertificateIfNecessary();
-            };
         }        
 
         /// <summary>

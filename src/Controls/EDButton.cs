@@ -43,7 +43,7 @@ namespace CloudConnector.Controls
             new PropertyMetadata(ColorUtility.FromString("#1B000000")));
 
         private static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(EDButton),
-            new PropertyMetadata(null));
+            new PropertyMetadata(new CornerRadius()));
 
         private static readonly DependencyProperty FontIconProperty = DependencyProperty.Register("FontIcon", typeof(string), typeof(EDButton),
             new PropertyMetadata(null));

@@ -1,6 +1,6 @@
 /*
  * Shows a modal, topmost dialog centred over the application's main window with a message and one
- * to three buttons, and returns which button closed it. Show fills the window's plain properties,
+ * to three buttons, and returns which button closed it. Show fills the window's properties,
  * works out which of the second and third buttons are absent, then paints the last offered button
  * in SelectionBlue100PercentColor before blocking on ShowDialog. Each click handler stores its
  * index in MessageBoxResult and closes the window. The -1 set by the constructor remains when the
@@ -61,6 +61,28 @@ namespace CloudConnector.Controls
                 new PropertyMetadata(false));
 
         /// <summary>
+        /// The texts and the empty flags are dependency properties too, because Show sets them
+        /// after the constructor has assigned the DataContext.
+        /// </summary>
+        private static readonly DependencyProperty MessageProperty =
+            DependencyProperty.Register("Message", typeof(string), typeof(EDMessageBox));
+
+        private static readonly DependencyProperty FirstButtonContentProperty =
+            DependencyProperty.Register("FirstButtonContent", typeof(string), typeof(EDMessageBox));
+
+        private static readonly DependencyProperty SecondButtonContentProperty =
+            DependencyProperty.Register("SecondButtonContent", typeof(string), typeof(EDMessageBox));
+
+        private static readonly DependencyProperty ThirdButtonContentProperty =
+            DependencyProperty.Register("ThirdButtonContent", typeof(string), typeof(EDMessageBox));
+
+        private static readonly DependencyProperty IsSecondButtonContentEmptyProperty =
+            DependencyProperty.Register("IsSecondButtonContentEmpty", typeof(bool), typeof(EDMessageBox));
+
+        private static readonly DependencyProperty IsThirdButtonContentEmptyProperty =
+            DependencyProperty.Register("IsThirdButtonContentEmpty", typeof(bool), typeof(EDMessageBox));
+
+        /// <summary>
         /// These four codes are the only values the shown code ever writes to MessageBoxResult.
         /// </summary>
         private const int FirstButtonClicked = 0;
@@ -74,22 +96,38 @@ namespace CloudConnector.Controls
         /// <summary>
         /// The message of the messagebox
         /// </summary>
-        public string Message { get; set; }
+        public string Message
+        {
+            get { return (string)GetValue(MessageProperty); }
+            set { SetValue(MessageProperty, value); }
+        }
 
         /// <summary>
         /// The content of the First Button
         /// </summary>
-        public string FirstButtonContent { get; set; }
+        public string FirstButtonContent
+        {
+            get { return (string)GetValue(FirstButtonContentProperty); }
+            set { SetValue(FirstButtonContentProperty, value); }
+        }
 
         /// <summary>
         /// The content of the second Button
         /// </summary>
-        public string SecondButtonContent { get; set; }
+        public string SecondButtonContent
+        {
+            get { return (string)GetValue(SecondButtonContentProperty); }
+            set { SetValue(SecondButtonContentProperty, value); }
+        }
 
         /// <summary>
         /// The content of the third Button
         /// </summary>
-        public string ThirdButtonContent { get; set; }
+        public string ThirdButtonContent
+        {
+            get { return (string)GetValue(ThirdButtonContentProperty); }
+            set { SetValue(ThirdButtonContentProperty, value); }
+        }
 
         /// <summary>
         /// The background color of the first button
@@ -133,12 +171,20 @@ namespace CloudConnector.Controls
         /// <summary>
         /// Indicate if the content of the second button is empty
         /// </summary>
-        public bool IsSecondButtonContentEmpty { get; private set; }
+        public bool IsSecondButtonContentEmpty
+        {
+            get { return (bool)GetValue(IsSecondButtonContentEmptyProperty); }
+            private set { SetValue(IsSecondButtonContentEmptyProperty, value); }
+        }
 
         /// <summary>
         /// Indicate if the content of the third button is empty
         /// </summary>
-        public bool IsThirdButtonContentEmpty { get; private set; }
+        public bool IsThirdButtonContentEmpty
+        {
+            get { return (bool)GetValue(IsThirdButtonContentEmptyProperty); }
+            private set { SetValue(IsThirdButtonContentEmptyProperty, value); }
+        }
 
         public EDMessageBox()
         {

@@ -263,7 +263,7 @@ namespace CloudConnector.Controls
             // that there is nothing to update.
             if (passwordBox != null && passwordBox.PlaceholderTextBox != null)
             {
-                passwordBox.PlaceholderTextBox.IsValidationError = true;
+                passwordBox.PlaceholderTextBox.IsValidationError = (bool) args.NewValue;
             }
         }
 

@@ -19,13 +19,30 @@ namespace CloudConnector.Utilities
                 using (var mutex = new Mutex(false, "QuataRenCloudInitialize"))
                 {
                     // Wait in case another instance of the client singleton is currently creating everything for the first time 
-                    if (mutex.WaitOne(timeout) == false)
+                    bool acquired;
+                    try
+                    {
+                        acquired = mutex.WaitOne(timeout);
+                    }
+                    catch (AbandonedMutexException)
+                    {
+                        // The previous owner ended without releasing it; the mutex is ours now
+                        acquired = true;
+                    }
+                    if (acquired == false)
                     {
                         // Mutex not aquired, abort
                         return false;
                     }
                     
-                    return actionToExecute();
+                    try
+                    {
+                        return actionToExecute();
+                    }
+                    finally
+                    {
+                        mutex.ReleaseMutex();
+                    }
                 }
             }
             catch (Exception e)
