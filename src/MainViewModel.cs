@@ -343,14 +343,15 @@ namespace CloudConnector {
                 var pathToCloudConnector = Path.Combine(GetPathToQuataRenCloudFolder(), ClientModuleIdentifier.CloudConnector.ToString(),
                                                         String.Format("{0}.exe", ClientModuleIdentifier.CloudConnector.ToString()));
                 EDTracing.TraceInformation( "Adding CloudPaymentTerminalManager at: {0} with arguments: StartCloudPaymentTerminalManager to autostart", pathToCloudConnector );
-                var registryKey =  Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                if ( registryKey == null ) {
-                    return;
-                }
-                var command = string.Concat( pathToCloudConnector, " StartCloudPaymentTerminalManager" );
-                var commandValue = registryKey.GetValue(shutDownEventHandlerName);
-                if ( commandValue == null || commandValue.ToString() != command ) {
-                    registryKey.SetValue( shutDownEventHandlerName, command );
+                using ( var registryKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true) ) {
+                    if ( registryKey == null ) {
+                        return;
+                    }
+                    var command = string.Concat( "\"", pathToCloudConnector, "\" StartCloudPaymentTerminalManager" );
+                    var commandValue = registryKey.GetValue(shutDownEventHandlerName);
+                    if ( commandValue == null || commandValue.ToString() != command ) {
+                        registryKey.SetValue( shutDownEventHandlerName, command );
+                    }
                 }
             }
             catch (Exception e) {

@@ -50,17 +50,18 @@ namespace CloudConnector.Utilities {
 
         private static bool CanPingGoogle() {
             try {
-                var pingSender = new Ping();
-                var googlePublicDNS = new IPAddress(new byte[] { 8, 8, 8, 8 });
+                using (var pingSender = new Ping()) {
+                    var googlePublicDNS = new IPAddress(new byte[] { 8, 8, 8, 8 });
 
-                // The ping waits at most 2000 ms. Any status other than Success, or a null reply,
-                // counts as unreachable.
-                var reply = pingSender.Send(googlePublicDNS, 2000);
+                    // The ping waits at most 2000 ms. Any status other than Success, or a null reply,
+                    // counts as unreachable.
+                    var reply = pingSender.Send(googlePublicDNS, 2000);
 
-                if (reply == null)
-                    return false;
+                    if (reply == null)
+                        return false;
 
-                return reply.Status == IPStatus.Success;
+                    return reply.Status == IPStatus.Success;
+                }
             }
             catch (Exception ex) {
                 EDTracing.TraceError("Error while pinging google server: {0}", ex);

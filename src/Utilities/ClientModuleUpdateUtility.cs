@@ -151,7 +151,7 @@ namespace CloudConnector.Utilities
 
 				File.Move(runningExePath, runningExePathBackup);
 				File.WriteAllBytes(runningExePath, newCloudConnectorExeBytes);
-				using (Process quataRenCloudConnectorProcess = new Process { StartInfo = new ProcessStartInfo(runningExePath) { Arguments = Environment.CommandLine, UseShellExecute = false } })
+				using (Process quataRenCloudConnectorProcess = new Process { StartInfo = new ProcessStartInfo(runningExePath) { Arguments = string.Join(" ", Environment.GetCommandLineArgs().Skip(1).Select(a => string.Format("\"{0}\"", a))), UseShellExecute = false } })
 				{
 					if (quataRenCloudConnectorProcess.Start())
 					{

@@ -108,17 +108,17 @@ namespace CloudConnector.Utilities
                 try
                 {
                     Writer.Close();
-                    Writer = new StreamWriter(fullPathToTraceFile, false);
+                    Writer = new StreamWriter(fullPathToTraceFile, false) { AutoFlush = true };
                 }
                 catch (Exception)
                 {
-                    Writer = new StreamWriter(GetUniqueTraceFileName(fullPathToTraceFile));
+                    Writer = new StreamWriter(GetUniqueTraceFileName(fullPathToTraceFile)) { AutoFlush = true };
                 }
             }
 
             private string GetUniqueTraceFileName(string fullPathToTraceFile)
             {
-                return string.Format("{0}_{1}", Guid.NewGuid(), fullPathToTraceFile);
+                return Path.Combine(Path.GetDirectoryName(fullPathToTraceFile), string.Format("{0}_{1}", Guid.NewGuid(), Path.GetFileName(fullPathToTraceFile)));
             }
 
             private bool CopyFileToOldTraceFile(string fullPathToTraceFile)
@@ -321,7 +321,14 @@ namespace CloudConnector.Utilities
         {
             try
             {
-                Trace.WriteLine(string.Format("{0}, {1}, {2}", eventLevel,Thread.CurrentThread.ManagedThreadId, string.Format(toTrace.ToString(), args)));
+                try
+                {
+                    Trace.WriteLine(string.Format("{0}, {1}, {2}", eventLevel,Thread.CurrentThread.ManagedThreadId, string.Format(toTrace.ToString(), args)));
+                }
+                catch (FormatException)
+                {
+                    // The trace source below falls back to the raw message
+                }
                 if(traceSource != null)
                 {
                     try
@@ -406,7 +413,7 @@ namespace CloudConnector.Utilities
                 tracingFolder = tracingFolder.Replace(' ', '_');
                 if (tracingFolder.EndsWith("\\") == false)
                 {
-                    tracingFolder = traceFolder + "\\";
+                    tracingFolder = tracingFolder + "\\";
                 }
                 var traceLevel = TracingLevel.Information;
 

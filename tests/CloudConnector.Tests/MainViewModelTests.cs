@@ -80,10 +80,14 @@ namespace CloudConnector.Tests
             using (var runKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
             {
                 runKey.DeleteValue("CloudPaymentTerminalManager", false);
+            }
 
-                viewModel.CopyPaymentTerminalMangerIntoAutoStart();
+            viewModel.CopyPaymentTerminalMangerIntoAutoStart();
 
-                Assert.Equal(Path.Combine(CloudFolder, "CloudConnector", "CloudConnector.exe") + " StartCloudPaymentTerminalManager", runKey.GetValue("CloudPaymentTerminalManager"));
+            // Mono drops the values of a key handle once another handle of the same key is closed, so the value is read through a new one.
+            using (var runKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
+            {
+                Assert.Equal("\"" + Path.Combine(CloudFolder, "CloudConnector", "CloudConnector.exe") + "\" StartCloudPaymentTerminalManager", runKey.GetValue("CloudPaymentTerminalManager"));
             }
         }
 
