@@ -113,12 +113,12 @@ namespace CloudConnector {
                     return false;
                 }
                 var pathToClientCertificate = GetPathToClientCertificate();
-                var tuple = FindUpdateServiceUtility.GetBranchUserNameAndCloudServerUrl(pathToClientCertificate);
-                var branchName = FindUpdateServiceUtility.GetBranchNameFromUserName( tuple.Item1 );
-                string cloudServerUrl = tuple.Item2;
+                var branchUserNameAndCloudServerUrl = FindUpdateServiceUtility.GetBranchUserNameAndCloudServerUrl(pathToClientCertificate);
+                var branchName = FindUpdateServiceUtility.GetBranchNameFromUserName( branchUserNameAndCloudServerUrl.Item1 );
+                string cloudServerUrl = branchUserNameAndCloudServerUrl.Item2;
                 Tuple<int,int> tcpPorts;
                 using ( var cloudUpdateAdapter = new CloudUpdateServiceAdapter( cloudServerUrl ) ) {
-                    tcpPorts = cloudUpdateAdapter.GetMiddlewarePorts(tuple.Item1);
+                    tcpPorts = cloudUpdateAdapter.GetMiddlewarePorts(branchUserNameAndCloudServerUrl.Item1);
                 }
                 if (tcpPorts == null) {
                     EDTracing.TraceError("Could not get middleware port from cloud server url: {0} for branch {1}", cloudServerUrl, branchName);
@@ -129,7 +129,7 @@ namespace CloudConnector {
                 if (!string.IsNullOrWhiteSpace(additionalCmdArgs)) {
                     sb.Append(" ").Append(additionalCmdArgs);
                 }
-                var isTrainingUserOneInCloud = FindUpdateServiceUtility.GetCloudInstanceNumberFromUserName(tuple.Item1).GetValueOrDefault(-1) == 0;
+                var isTrainingUserOneInCloud = FindUpdateServiceUtility.GetCloudInstanceNumberFromUserName(branchUserNameAndCloudServerUrl.Item1).GetValueOrDefault(-1) == 0;
                 if (identifier == ClientModuleIdentifier.QuataRenY & isTrainingUserOneInCloud) {
                     sb.Append(" -pat 000100");
                 }
@@ -338,7 +338,7 @@ namespace CloudConnector {
         /// Http://msdn.microsoft.com/en-us/library/win32/aa376977%28v=vs.85%29.aspx - source about where shutting down apps are registered.
         /// </summary>
         public void CopyPaymentTerminalMangerIntoAutoStart() {
-            const string shutDownEventHandlerName = "CloudPaymentTerminalManager";
+            const string autoStartValueName = "CloudPaymentTerminalManager";
             try {
                 var pathToCloudConnector = Path.Combine(GetPathToQuataRenCloudFolder(), ClientModuleIdentifier.CloudConnector.ToString(),
                                                         String.Format("{0}.exe", ClientModuleIdentifier.CloudConnector.ToString()));
@@ -348,9 +348,9 @@ namespace CloudConnector {
                         return;
                     }
                     var command = string.Concat( "\"", pathToCloudConnector, "\" StartCloudPaymentTerminalManager" );
-                    var commandValue = registryKey.GetValue(shutDownEventHandlerName);
+                    var commandValue = registryKey.GetValue(autoStartValueName);
                     if ( commandValue == null || commandValue.ToString() != command ) {
-                        registryKey.SetValue( shutDownEventHandlerName, command );
+                        registryKey.SetValue( autoStartValueName, command );
                     }
                 }
             }

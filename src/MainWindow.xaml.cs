@@ -174,11 +174,11 @@ namespace CloudConnector
             };
             contextMenu.Items.Add(createShortcutsMenuItem);
 
-            var createAutoStartPTMShortCut = new MenuItem() { Header = GeneralStrings.PutPaymenterminalManagerInWindowsAutoStartFolder };
-            createAutoStartPTMShortCut.Click += (d, a) => {
+            var autoStartPaymentTerminalManagerMenuItem = new MenuItem() { Header = GeneralStrings.PutPaymenterminalManagerInWindowsAutoStartFolder };
+            autoStartPaymentTerminalManagerMenuItem.Click += (d, a) => {
                 ViewModel.CopyPaymentTerminalMangerIntoAutoStart();
             };
-            contextMenu.Items.Add(createAutoStartPTMShortCut);
+            contextMenu.Items.Add(autoStartPaymentTerminalManagerMenuItem);
 
             // The menu is opened directly, without a placement target set.
             contextMenu.IsOpen = true;

@@ -34,8 +34,8 @@ namespace CloudConnector.Controls.Converters
         /// <returns>Visibility enumeration. Noteworthy is that it accounts inverting as well as visibility/collapse.</returns>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            bool? inVisible = (bool?) value;
-            if ((inVisible.HasValue && inVisible.Value && !IsInverted) || ((!inVisible.HasValue || !inVisible.Value) && IsInverted))
+            bool? isVisible = (bool?) value;
+            if ((isVisible.HasValue && isVisible.Value && !IsInverted) || ((!isVisible.HasValue || !isVisible.Value) && IsInverted))
                 return Visibility.Visible;
 
             return NotVisible;
