@@ -67,7 +67,7 @@ namespace CloudConnector.Adapters
         {
             foreach (OperationDescription operation in endpoint.Contract.Operations)
             {
-                var dataContractBehavior = operation.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
+                var dataContractBehavior = operation.Behaviors.Find<DataContractSerializerOperationBehavior>();
                 if (dataContractBehavior != null)
                 {
                     dataContractBehavior.MaxItemsInObjectGraph = int.MaxValue;
